@@ -170,7 +170,7 @@ public class CloudHubConnectionManager
                 else
                 {
                     var encoding = System.Text.Encoding.UTF8;
-                    var usernamePassword = _authId + ":" + _authSecret;
+                    var usernamePassword = _fullUserName + ":" + _authSecret;
                     var toBase64 = Convert.ToBase64String(encoding.GetBytes(usernamePassword));
                     authorizationHeader = "Basic " + toBase64;
                 }
@@ -383,7 +383,7 @@ public class CloudHubConnectionManager
             return;
         }
 
-        data = JsonConvert.SerializeObject(new { username = _authId!, password = _authSecret! });
+        data = JsonConvert.SerializeObject(new { username = _fullUserName, password = _authSecret! });
         requestUri = _isEUPanel
             ? "https://eu1.anypoint.mulesoft.com/accounts/login"
             : "https://anypoint.mulesoft.com/accounts/login";

@@ -159,7 +159,7 @@ public class HybridConnectionManager
             else
             {
                 var encoding = System.Text.Encoding.UTF8;
-                var usernamePassword = _authId + ":" + _authSecret;
+                var usernamePassword = _fullUserName + ":" + _authSecret;
                 var toBase64 = Convert.ToBase64String(encoding.GetBytes(usernamePassword));
                 var authorizationHeader = "Basic " + toBase64;
                 using var request = new HttpRequestMessage(method, requestUri);
@@ -308,7 +308,7 @@ public class HybridConnectionManager
             return;
         }
 
-        data = JsonConvert.SerializeObject(new { username = _authId!, password = _authSecret! });
+        data = JsonConvert.SerializeObject(new { username = _fullUserName, password = _authSecret! });
         requestUri = _isEUPanel
             ? "https://eu1.anypoint.mulesoft.com/accounts/login"
             : "https://anypoint.mulesoft.com/accounts/login";

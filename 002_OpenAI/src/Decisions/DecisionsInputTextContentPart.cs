@@ -42,6 +42,12 @@ namespace OpenAI.Decisions
             Patch.SetPropagators(PropagateSet, PropagateGet);
         }
 
+        /// <summary> Initializes a new instance of <see cref="DecisionsInputTextContentPart"/> whose text is set afterwards. </summary>
+        internal DecisionsInputTextContentPart() : base(DecisionsInputContentPartKind.InputText)
+        {
+            Patch.SetPropagators(PropagateSet, PropagateGet);
+        }
+
         /// <summary> The text content of the input part. </summary>
         public string Text { get; set; }
         /// <summary> Explicit cache breakpoint for this item. </summary>

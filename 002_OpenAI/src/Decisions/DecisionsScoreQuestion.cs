@@ -1,6 +1,6 @@
 using System;
 using System.ClientModel.Primitives;
-using System.ClientModel.Primitives.JsonPatch;
+using static System.ClientModel.Primitives.JsonPatch;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;

@@ -71,6 +71,11 @@ public class DecisionCreationOptions : IJsonModel<DecisionCreationOptions>, IPer
         _patch.SetPropagators(PropagateSet, PropagateGet);
     }
 
+    /// <summary> Initializes a new instance of <see cref="DecisionCreationOptions"/> for reads through <see cref="ModelReaderWriter"/>. </summary>
+    internal DecisionCreationOptions()
+    {
+    }
+
     [JsonIgnore]
     [EditorBrowsable(EditorBrowsableState.Never)]
     [Experimental("SCME0001")]

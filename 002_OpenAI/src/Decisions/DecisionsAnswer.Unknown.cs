@@ -14,6 +14,11 @@ internal class UnknownDecisionsAnswer : DecisionsAnswer, IJsonModel<DecisionsAns
     {
     }
 
+    /// <summary> Initializes a new instance of <see cref="UnknownDecisionsAnswer"/> for reads through <see cref="ModelReaderWriter"/>. </summary>
+    internal UnknownDecisionsAnswer()
+    {
+    }
+
     /// <param name="data"> The data to parse. </param>
     /// <param name="options"> The client options for reading and writing models. </param>
     /// <exception cref="FormatException"> The data is not in the expected format. </exception>

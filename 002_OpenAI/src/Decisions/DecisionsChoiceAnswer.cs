@@ -39,6 +39,11 @@ namespace OpenAI.Decisions
             Patch.SetPropagators(PropagateSet, PropagateGet);
         }
 
+        /// <summary> Initializes a new instance of <see cref="DecisionsChoiceAnswer"/> for reads through <see cref="ModelReaderWriter"/>. </summary>
+        internal DecisionsChoiceAnswer()
+        {
+        }
+
         /// <summary> The chosen answer option. </summary>
         public DecisionsChoiceValue Choice { get; set; }
 

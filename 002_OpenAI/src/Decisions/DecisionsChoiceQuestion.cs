@@ -63,6 +63,11 @@ namespace OpenAI.Decisions
             Patch.SetPropagators(PropagateSet, PropagateGet);
         }
 
+        /// <summary> Initializes a new instance of <see cref="DecisionsChoiceQuestion"/> for reads through <see cref="ModelReaderWriter"/>. </summary>
+        internal DecisionsChoiceQuestion()
+        {
+        }
+
         /// <summary> The choices that the user must select from. </summary>
         public IList<DecisionsChoice> Choices { get; }
         /// <summary> The instructions shown to the user. Strings and text parts are accepted. </summary>

@@ -67,6 +67,11 @@ public class DecisionsCustomToolCallOutputItem : DecisionsItem, IJsonModel<Decis
         Patch.SetPropagators(PropagateSet, PropagateGet);
     }
 
+    /// <summary> Initializes a new instance of <see cref="DecisionsCustomToolCallOutputItem"/> for reads through <see cref="ModelReaderWriter"/>. </summary>
+    internal DecisionsCustomToolCallOutputItem()
+    {
+    }
+
     /// <summary> The unique ID of the custom tool call in the model-generated output that this result is a response to. </summary>
     public string CallId { get; set; }
     /// <summary> Text, image, or file output of the custom tool call. </summary>

@@ -55,6 +55,11 @@ namespace OpenAI.Decisions
             FunctionName = functionName;
         }
 
+        /// <summary> Initializes a new instance of <see cref="DecisionsFunctionToolCallItem"/> for reads through <see cref="ModelReaderWriter"/>. </summary>
+        internal DecisionsFunctionToolCallItem()
+        {
+        }
+
         /// <summary>
         /// The serialized arguments of the function tool call.
         /// </summary>

@@ -61,6 +61,11 @@ namespace OpenAI.Decisions
             Patch.SetPropagators(PropagateSet, PropagateGet);
         }
 
+        /// <summary> Initializes a new instance of <see cref="DecisionsFunctionToolCallOutputItem"/> for reads through <see cref="ModelReaderWriter"/>. </summary>
+        internal DecisionsFunctionToolCallOutputItem()
+        {
+        }
+
         /// <summary> The call id. </summary>
         public string CallId { get; set; }
 

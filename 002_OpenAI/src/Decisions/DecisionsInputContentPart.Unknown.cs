@@ -14,6 +14,11 @@ internal class UnknownDecisionsInputContentPart : DecisionsInputContentPart, IJs
     {
     }
 
+    /// <summary> Initializes a new instance of <see cref="UnknownDecisionsInputContentPart"/> for reads through <see cref="ModelReaderWriter"/>. </summary>
+    internal UnknownDecisionsInputContentPart()
+    {
+    }
+
     /// <param name="data"> The data to parse. </param>
     /// <param name="options"> The client options for reading and writing models. </param>
     /// <exception cref="FormatException"> The data is not in the expected format. </exception>

@@ -46,6 +46,11 @@ namespace OpenAI.Decisions
             Patch.SetPropagators(PropagateSet, PropagateGet);
         }
 
+        /// <summary> Initializes a new instance of <see cref="DecisionsInputImageContentPart"/> for reads through <see cref="ModelReaderWriter"/>. </summary>
+        internal DecisionsInputImageContentPart()
+        {
+        }
+
         /// <summary>
         /// The URI for the image to use in the request.
         /// </summary>

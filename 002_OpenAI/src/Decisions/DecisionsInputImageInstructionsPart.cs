@@ -40,6 +40,11 @@ namespace OpenAI.Decisions
             ImageDetailLevel = imageDetailLevel;
         }
 
+        /// <summary> Initializes a new instance of <see cref="DecisionsInputImageInstructionsPart"/> for reads through <see cref="ModelReaderWriter"/>. </summary>
+        internal DecisionsInputImageInstructionsPart()
+        {
+        }
+
         /// <summary>
         /// The URI for the image to use in the request.
         /// </summary>

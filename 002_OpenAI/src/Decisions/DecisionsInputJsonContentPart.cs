@@ -50,6 +50,11 @@ public class DecisionsInputJsonContentPart : DecisionsInputContentPart, IJsonMod
         Data = data ?? new ChangeTrackingList<BinaryData>();
     }
 
+    /// <summary> Initializes a new instance of <see cref="DecisionsInputJsonContentPart"/> for reads through <see cref="ModelReaderWriter"/>. </summary>
+    internal DecisionsInputJsonContentPart()
+    {
+    }
+
     /// <summary>
     /// A list of raw JSON objects.
     /// </summary>

@@ -49,6 +49,11 @@ public class DecisionsInputJsonInstructionsPart : DecisionsInstructionsPart, IJs
         Data = data ?? new ChangeTrackingList<BinaryData>();
     }
 
+    /// <summary> Initializes a new instance of <see cref="DecisionsInputJsonInstructionsPart"/> for reads through <see cref="ModelReaderWriter"/>. </summary>
+    internal DecisionsInputJsonInstructionsPart()
+    {
+    }
+
     /// <summary>
     /// A list of raw JSON objects.
     /// </summary>

@@ -30,6 +30,11 @@ public abstract class DecisionsMessageItem : DecisionsItem, IJsonModel<Decisions
         Role = role;
     }
 
+    /// <summary> Initializes a new instance of <see cref="DecisionsMessageItem"/> for deserialization. </summary>
+    internal DecisionsMessageItem()
+    {
+    }
+
     /// <summary>
     /// Identifies the specific role of the message as an assistant, system, user, or developer.
     /// </summary>

@@ -60,6 +60,11 @@ namespace OpenAI.Decisions
             Patch.SetPropagators(PropagateSet, PropagateGet);
         }
 
+        /// <summary> Initializes a new instance of <see cref="DecisionsPredicateQuestion"/> for reads through <see cref="ModelReaderWriter"/>. </summary>
+        internal DecisionsPredicateQuestion()
+        {
+        }
+
         /// <summary> The instructions. </summary>
         public IList<DecisionsInstructionsPart> Instructions { get; }
 

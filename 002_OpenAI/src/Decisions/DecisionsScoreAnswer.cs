@@ -52,6 +52,11 @@ namespace OpenAI.Decisions
             Patch.SetPropagators(PropagateSet, PropagateGet);
         }
 
+        /// <summary> Initializes a new instance of <see cref="DecisionsScoreAnswer"/> for reads through <see cref="System.ClientModel.Primitives.ModelReaderWriter"/>. </summary>
+        internal DecisionsScoreAnswer()
+        {
+        }
+
         /// <summary> The confidence. </summary>
         public float Confidence { get; set; }
 

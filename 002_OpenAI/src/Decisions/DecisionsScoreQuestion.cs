@@ -59,6 +59,11 @@ public class DecisionsScoreQuestion : DecisionsQuestion, IJsonModel<DecisionsSco
         Patch.SetPropagators(PropagateSet, PropagateGet);
     }
 
+    /// <summary> Initializes a new instance of <see cref="DecisionsScoreQuestion"/> for reads through <see cref="ModelReaderWriter"/>. </summary>
+    internal DecisionsScoreQuestion()
+    {
+    }
+
     /// <summary> Instructions of the question, written in Markdown format. This content is displayed to the user. </summary>
     public IList<DecisionsInstructionsPart> Instructions { get; }
     /// <summary> Levels of the question, each with a defined value. The value is used to calculate the score. </summary>

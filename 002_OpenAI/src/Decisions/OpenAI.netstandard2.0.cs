@@ -33,6 +33,11 @@ namespace OpenAI.Decisions
             _patch.SetPropagators(PropagateSet, PropagateGet);
         }
 
+        /// <summary> Initializes a new instance of <see cref="DecisionResource"/> for reads through <see cref="System.ClientModel.Primitives.ModelReaderWriter"/>. </summary>
+        internal DecisionResource()
+        {
+        }
+
         [JsonIgnore]
         [Experimental("SCME0001")]
         [EditorBrowsable(EditorBrowsableState.Never)]

@@ -18,6 +18,11 @@ namespace OpenAI.Decisions
             Name = name;
             Probability = probability;
         }
+
+        /// <summary> Initializes a new instance of <see cref="DecisionsPredicateAnswer"/> for reads through <see cref="System.ClientModel.Primitives.ModelReaderWriter"/>. </summary>
+        internal DecisionsPredicateAnswer()
+        {
+        }
         public string Name { get; set; }
         public float Probability { get; set; }
         protected override OpenAI.Decisions.DecisionsAnswer PersistableModelCreateCore(System.BinaryData data, System.ClientModel.Primitives.ModelReaderWriterOptions options)

@@ -1,6 +1,8 @@
 using System;
 using System.ClientModel;
 using System.ClientModel.Primitives;
+using System.Collections.Generic;
+using System.Threading.Tasks;
 
 namespace OpenAI;
 
@@ -46,13 +48,13 @@ internal static class OpenAIClientUtilities
             _projectId = projectId;
         }
 
-        public override void Process(PipelineMessage message, System.Collections.Generic.IReadOnlyList<PipelinePolicy> pipeline, int currentIndex)
+        public override void Process(PipelineMessage message, IReadOnlyList<PipelinePolicy> pipeline, int currentIndex)
         {
             SetHeaders(message);
             ProcessNext(message, pipeline, currentIndex);
         }
 
-        public override async System.Threading.Tasks.ValueTask ProcessAsync(PipelineMessage message, System.Collections.Generic.IReadOnlyList<PipelinePolicy> pipeline, int currentIndex)
+        public override async ValueTask ProcessAsync(PipelineMessage message, IReadOnlyList<PipelinePolicy> pipeline, int currentIndex)
         {
             SetHeaders(message);
             await ProcessNextAsync(message, pipeline, currentIndex).ConfigureAwait(false);

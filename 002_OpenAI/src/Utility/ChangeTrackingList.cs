@@ -5,8 +5,8 @@ using System.Collections.Generic;
 namespace OpenAI;
 
 /// <summary>
-/// A list that stays undefined until an item is added or set, so a property the payload did not
-/// carry can be told from one that was set to an empty list.
+/// A list that stays undefined until it is first added to, inserted into or cleared, so a property
+/// the payload did not carry can be told from one that was set to an empty list.
 /// </summary>
 internal class ChangeTrackingList<T> : IList<T>, IReadOnlyList<T>
 {

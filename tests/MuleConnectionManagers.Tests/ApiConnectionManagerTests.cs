@@ -31,15 +31,10 @@ public class ApiConnectionManagerTests
     [Fact]
     public void ConnectionFailureKeepsTheException()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-
-        var response = new ApiConnectionManager(PlainFactory(), "localhost", port.ToString()).GetRequest("config");
+        var response = new ApiConnectionManager(PlainFactory(), "localhost", StubPlatform.ClosedPort().ToString()).GetRequest("config");
 
         Assert.IsType<HttpRequestException>(response.Exception);
-        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
         Assert.Null(response.Body);
     }
 

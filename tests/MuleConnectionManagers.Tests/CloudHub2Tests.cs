@@ -1,3 +1,4 @@
+using Microsoft.Extensions.DependencyInjection;
 using MuleConnectionManagers.Managers;
 using MuleConnectionManagers.Models;
 using System;
@@ -55,15 +56,32 @@ public class CloudHub2Tests
         Assert.Empty(platform.CallsTo("MuleCloudHub2"));
     }
 
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void UnreachableDeploymentHostIsNotReportedAsSuccess(bool byFlag)
+    {
+        var platform = new StubPlatform();
+        var services = new ServiceCollection();
+        services.AddHttpClient("MuleAuth").ConfigurePrimaryHttpMessageHandler(() => platform.Stub.CreateHandler("MuleAuth"));
+        var factory = services.BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
+        var (_, get) = Manager(factory, "app-secret", byFlag, $"http://localhost:{ClosedPort()}/deployments");
+
+        var response = get("");
+
+        Assert.IsType<HttpRequestException>(response.Exception);
+        Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+    }
+
     private static (Func<string, string, ApiResponse> Post, Func<string, ApiResponse> Get) Manager(
-        IHttpClientFactory factory, string secret, bool byFlag)
+        IHttpClientFactory factory, string secret, bool byFlag, string? baseUri = null)
     {
         if (byFlag)
         {
-            var manager = new CloudHubConnectionManager(factory, "app-id", secret, Org, Env, isCloudHub2: true);
+            var manager = new CloudHubConnectionManager(factory, "app-id", secret, Org, Env, baseUri, isCloudHub2: true);
             return (manager.PostRequest, manager.GetRequest);
         }
-        var cloudHub2 = new CloudHub2ConnectionManager(factory, "app-id", secret, Org, Env);
+        var cloudHub2 = new CloudHub2ConnectionManager(factory, "app-id", secret, Org, Env, baseUri);
         return (cloudHub2.PostRequest, cloudHub2.GetRequest);
     }
 }

@@ -1,7 +1,9 @@
 using Microsoft.Extensions.DependencyInjection;
 using Stubs;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 
 namespace MuleConnectionManagers.Tests;
 
@@ -27,6 +29,16 @@ internal sealed class StubPlatform
             services.AddHttpClient(name).ConfigurePrimaryHttpMessageHandler(() => Stub.CreateHandler(name));
         }
         Factory = services.BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
+    }
+
+    /// <summary>A loopback port that nothing listens on.</summary>
+    public static int ClosedPort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
     }
 
     public AnypointCall[] CallsTo(string clientName) => Stub.Calls.Where(c => c.ClientName == clientName).ToArray();

@@ -80,10 +80,8 @@ public class ApiConnectionManager
         catch (HttpRequestException ex)
         {
             apiResponse.Exception = ex;
-            // Connection failures carry no status, so the status stays at the initial OK while
-            // Exception is set; check Exception first.
-            if (ex.StatusCode.HasValue)
-                apiResponse.StatusCode = ex.StatusCode.Value;
+            // Connection failures carry no status; they are reported as 500 like other exceptions.
+            apiResponse.StatusCode = ex.StatusCode ?? HttpStatusCode.InternalServerError;
         }
         catch (TaskCanceledException ex) when (ex.InnerException is TimeoutException)
         {

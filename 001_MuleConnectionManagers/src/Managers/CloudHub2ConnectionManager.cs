@@ -95,8 +95,7 @@ namespace MuleConnectionManagers.Managers
         private ApiResponse SendRequest(string requestUri, string data, HttpMethod method)
         {
 
-            // Starts as OK and is overwritten by the response or by a catch branch; an
-            // HttpRequestException without a status code leaves it at OK.
+            // Starts as OK and is overwritten by the response or by a catch branch.
             var apiResponse = new ApiResponse { StatusCode = System.Net.HttpStatusCode.OK };
 
             try
@@ -151,10 +150,9 @@ namespace MuleConnectionManagers.Managers
             catch (HttpRequestException ex)
             {
                 apiResponse.Exception = ex;
-                // StatusCode is null for transport failures such as DNS or connection errors; the
-                // result then keeps the initial 200, so callers should check Exception as well.
-                if (ex.StatusCode != null)
-                    apiResponse.StatusCode = ex.StatusCode.Value;
+                // StatusCode is null for transport failures such as DNS or connection errors; they
+                // are reported as 500 like other exceptions.
+                apiResponse.StatusCode = ex.StatusCode ?? HttpStatusCode.InternalServerError;
             }
             catch (TaskCanceledException ex) when (ex.InnerException is TimeoutException)
             {

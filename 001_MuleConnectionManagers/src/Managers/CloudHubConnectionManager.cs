@@ -197,8 +197,7 @@ public class CloudHubConnectionManager
         catch (HttpRequestException ex)
         {
             apiResponse.Exception = ex;
-            if (ex.StatusCode.HasValue)
-                apiResponse.StatusCode = ex.StatusCode.Value;
+            apiResponse.StatusCode = ex.StatusCode ?? HttpStatusCode.InternalServerError;
         }
         catch (TaskCanceledException ex) when (ex.InnerException is TimeoutException)
         {

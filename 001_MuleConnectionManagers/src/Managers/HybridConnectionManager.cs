@@ -179,8 +179,7 @@ public class HybridConnectionManager
         catch (HttpRequestException ex)
         {
             apiResponse.Exception = ex;
-            if (ex.StatusCode.HasValue)
-                apiResponse.StatusCode = ex.StatusCode.Value;
+            apiResponse.StatusCode = ex.StatusCode ?? HttpStatusCode.InternalServerError;
         }
         catch (TaskCanceledException ex) when (ex.InnerException is TimeoutException)
         {

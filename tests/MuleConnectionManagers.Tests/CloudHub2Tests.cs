@@ -81,7 +81,7 @@ public class CloudHub2Tests
             var manager = new CloudHubConnectionManager(factory, "app-id", secret, Org, Env, baseUri, isCloudHub2: true);
             return (manager.PostRequest, manager.GetRequest);
         }
-        var cloudHub2 = new CloudHub2ConnectionManager(factory, "app-id", secret, Org, Env, baseUri);
+        var cloudHub2 = new CloudHub2ConnectionManager(factory, "app-id", secret, Org, Env, baseUri!);
         return (cloudHub2.PostRequest, cloudHub2.GetRequest);
     }
 }

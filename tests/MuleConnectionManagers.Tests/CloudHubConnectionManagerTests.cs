@@ -1,7 +1,5 @@
 using MuleConnectionManagers.Managers;
-using System;
 using System.Net;
-using System.Text;
 using Xunit;
 using static MuleConnectionManagers.Tests.StubPlatform;
 
@@ -10,20 +8,22 @@ namespace MuleConnectionManagers.Tests;
 public class CloudHubConnectionManagerTests
 {
     [Fact]
-    public void PasswordLoginSendsBasicWithXsrfAndIds()
+    public void PasswordLoginTokenIsCachedForBearerCallsWithXsrfAndIds()
     {
         var platform = new StubPlatform();
         var manager = new CloudHubConnectionManager(platform.Factory, "ops", "s3cret", Org, Env, environment: "Sandbox");
 
         var response = manager.PostRequest("applications", "{\"domain\":\"orders\"}");
+        manager.GetRequest("applications");
 
         Assert.Equal(HttpStatusCode.Created, response.StatusCode);
         var login = Assert.Single(platform.CallsTo("MuleAuth"));
         Assert.Equal("https://anypoint.mulesoft.com/accounts/login", login.Request.RequestUri!.ToString());
         Assert.Contains("\"username\":\"ops@Sandbox\"", login.Body);
-        var call = Assert.Single(platform.CallsTo("MuleCloudHub"));
+        var call = platform.CallsTo("MuleCloudHub")[1];
+        Assert.Equal(HttpStatusCode.OK, call.Response.StatusCode);
         Assert.Equal("https://anypoint.mulesoft.com/cloudhub/api/v2/applications", call.Request.RequestUri!.ToString());
-        Assert.Equal("Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("ops@Sandbox:s3cret")), Header(call, "Authorization"));
+        Assert.StartsWith("bearer ", Header(call, "Authorization"));
         var cookie = string.Join(",", login.Response.Headers.GetValues("Set-Cookie"));
         Assert.StartsWith($"XSRF-TOKEN={Header(call, "XSRF-TOKEN")};", cookie);
         Assert.Equal(Org, Header(call, "X-ANYPNT-ORG-ID"));

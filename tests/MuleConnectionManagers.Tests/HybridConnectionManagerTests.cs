@@ -1,8 +1,6 @@
 using MuleConnectionManagers.Managers;
-using System;
 using System.Net;
 using System.Net.Http;
-using System.Text;
 using Xunit;
 using static MuleConnectionManagers.Tests.StubPlatform;
 
@@ -23,10 +21,13 @@ public class HybridConnectionManagerTests
         var response = manager.GetRequest("servers/7");
 
         Assert.Equal("{\"name\":\"mule-02\"}", response.Body);
+        var login = Assert.Single(platform.CallsTo("MuleAuth"));
+        Assert.Contains("\"username\":\"ops@Production\"", login.Body);
         var calls = platform.CallsTo("MuleHybrid");
         Assert.Equal(HttpMethod.Patch, calls[1].Request.Method);
         Assert.Equal("https://anypoint.mulesoft.com/hybrid/api/v1/servers/7", calls[2].Request.RequestUri!.ToString());
-        Assert.Equal("Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("ops@Production:s3cret")), Header(calls[2], "Authorization"));
+        Assert.StartsWith("bearer ", Header(calls[2], "Authorization"));
+        Assert.Equal(Header(calls[0], "Authorization"), Header(calls[2], "Authorization"));
         Assert.NotEqual("", Header(calls[2], "XSRF-TOKEN"));
         Assert.Equal(Org, Header(calls[2], "X-ANYPNT-ORG-ID"));
     }

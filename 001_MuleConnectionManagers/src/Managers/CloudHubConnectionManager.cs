@@ -276,18 +276,14 @@ public class CloudHubConnectionManager
                 }
             }
 
-            // Only the client-credentials reply is read as a token; the password login path only
-            // harvests the XSRF cookie.
-            if (_useConnectedApps)
+            // Both the client-credentials reply and the password login reply carry the token.
+            var parsed = JsonConvert.DeserializeObject<AccessTokenResponse>(content);
+            if (parsed != null && !string.IsNullOrWhiteSpace(parsed.AccessToken))
             {
-                var parsed = JsonConvert.DeserializeObject<AccessTokenResponse>(content);
-                if (parsed != null && !string.IsNullOrWhiteSpace(parsed.AccessToken))
-                {
-                    _access_token = parsed.AccessToken;
-                    access_token = _access_token;
-                    _access_token_expires = SetTokenExpirationTime(parsed);
-                    return true;
-                }
+                _access_token = parsed.AccessToken;
+                access_token = _access_token;
+                _access_token_expires = SetTokenExpirationTime(parsed);
+                return true;
             }
         }
         catch (Exception e)

@@ -251,16 +251,13 @@ public class HybridConnectionManager
                 }
             }
 
-            if (_useConnectedApps)
+            var parsed = JsonConvert.DeserializeObject<AccessTokenResponse>(content);
+            if (parsed != null && !string.IsNullOrWhiteSpace(parsed.AccessToken))
             {
-                var parsed = JsonConvert.DeserializeObject<AccessTokenResponse>(content);
-                if (parsed != null && !string.IsNullOrWhiteSpace(parsed.AccessToken))
-                {
-                    _access_token = parsed.AccessToken;
-                    access_token = _access_token;
-                    _access_token_expires = SetTokenExpirationTime(parsed);
-                    return true;
-                }
+                _access_token = parsed.AccessToken;
+                access_token = _access_token;
+                _access_token_expires = SetTokenExpirationTime(parsed);
+                return true;
             }
         }
         catch (Exception e)
